@@ -697,8 +697,8 @@ namespace Violet.Communication.Services
 
         /// <summary>
         /// Campaign version of Send. It reads from the campaign queue and does not pause when the
-        /// queue is empty. Blank To values are skipped under the separate strategy, and most
-        /// outcomes go to CampaignAddInLogs.
+        /// queue is empty. Blank To values are skipped under the separate strategy, and every
+        /// outcome goes to CampaignAddInLogs.
         /// </summary>
         public void CampaignSend(IList<APIDetail> aPIs, Guid communicationMode, string mode, long domainID, string threadID, bool serviceCheck = true, bool bodyCheck = true, IList<QueueItem> queueItem = null)
         {
@@ -889,7 +889,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1088,7 +1088,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1105,7 +1105,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1122,7 +1122,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1147,7 +1147,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1164,7 +1164,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1182,7 +1182,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
@@ -1199,7 +1199,7 @@ namespace Violet.Communication.Services
                                 item.Response = "Invalid recipients";
                                 using (var eventProcessing = new EventProcessing_BL(configuration, connectionString))
                                 {
-                                    eventProcessing.AddInLogs(item, logCode);
+                                    eventProcessing.CampaignAddInLogs(item, logCode);
                                     continue;
                                 }
                             }
