@@ -32,6 +32,7 @@ namespace Violet.Communication.Services
             Guid communicationMode = configuration.GetValue<Guid>("CommunicationMode");
             string mode = configuration["Mode"];
             string domainID = configuration["DomainID"];
+            long domain = long.Parse(domainID);
             string threadID = configuration["ThreadID"];
             bool isCampaign = configuration.GetValue<bool>("IsCampaign");
             communicationService.SendServiceStartMail(serviceName);
@@ -42,11 +43,11 @@ namespace Violet.Communication.Services
                 {
                     if (isCampaign)
                     {
-                        communicationService.CampaignSend(aPIs, communicationMode, mode, long.Parse(domainID), threadID);
+                        communicationService.CampaignSend(aPIs, communicationMode, mode, domain, threadID);
                     }
                     else
                     {
-                        communicationService.Send(aPIs, communicationMode, mode, long.Parse(domainID), threadID);
+                        communicationService.Send(aPIs, communicationMode, mode, domain, threadID);
                     }
                 }
                 catch (Exception ex)
