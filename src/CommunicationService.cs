@@ -3298,7 +3298,7 @@ namespace Violet.Communication.Services
                             }
                         }
                     }
-                    officialAddress.To = string.Join(",", string.Join(",", primary), string.Join(",", secondary));
+                    officialAddress.To = string.Join(",", primary.Concat(secondary));
                 }
                 if (!string.IsNullOrWhiteSpace(cc))
                 {
@@ -3359,7 +3359,7 @@ namespace Violet.Communication.Services
                             }
                         }
                     }
-                    officialAddress.CC = string.Join(",", string.Join(",", primary), string.Join(",", secondary));
+                    officialAddress.CC = string.Join(",", primary.Concat(secondary));
                 }
                 if (!string.IsNullOrWhiteSpace(bcc))
                 {
@@ -3420,7 +3420,7 @@ namespace Violet.Communication.Services
                             }
                         }
                     }
-                    officialAddress.BCC = string.Join(",", string.Join(",", primary), string.Join(",", secondary));
+                    officialAddress.BCC = string.Join(",", primary.Concat(secondary));
                 }
                 recipient.officialAddress = officialAddress;
             }

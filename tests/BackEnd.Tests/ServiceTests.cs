@@ -152,7 +152,8 @@ namespace BackEnd.Tests
             Assert.Equal("p@test.local", service.GetRecipient("P:p@test.local|" + gone, null, null, "Either OR", "sender@test.local", 7).officialAddress.To);
             Assert.Empty(service.GetRecipient(otherSender, null, null, "Either OR", "other@test.local", 7).officialAddress.To);
 
-            Assert.Equal("a@test.local,p@test.local," + otherSender, service.GetRecipient(to, null, null, "Single email TO Multiple IDs", "sender@test.local", 7).officialAddress.To.TrimEnd(','));
+            Assert.Equal("a@test.local,p@test.local," + otherSender, service.GetRecipient(to, null, null, "Single email TO Multiple IDs", "sender@test.local", 7).officialAddress.To);
+            Assert.Empty(service.GetRecipient(gone, gone, gone, "Single email TO Multiple IDs", "sender@test.local", 7).officialAddress.BCC);
 
             var separate = service.GetRecipient(to, null, null, "Separate email TO Multiple IDs", "sender@test.local", 7);
             Assert.Equal("a@test.local," + otherSender, separate.officialAddress.To);
