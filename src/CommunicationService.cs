@@ -154,17 +154,18 @@ namespace Violet.Communication.Services
                 string OriginalBody = item.Body;
                 List<ToCcBcc> toCcBccs = new List<ToCcBcc>();
                 // Under this strategy every address gets its own message. Only To is carried
-                // across, so CC and BCC are empty for these sends.
+                // across, so CC and BCC are empty for these sends, and a group without To is
+                // skipped.
                 if (item.EmailStrategy == "Separate email TO Multiple IDs")
                 {
-                    if (appliedReceipient.officialAddress != null)
+                    if (appliedReceipient.officialAddress != null && !string.IsNullOrWhiteSpace(appliedReceipient.officialAddress.To))
                     {
                         foreach (var tovalue in appliedReceipient.officialAddress.To.Split(','))
                         {
                             toCcBccs.Add(new ToCcBcc() { To = tovalue });
                         }
                     }
-                    if (appliedReceipient.personalAddress != null)
+                    if (appliedReceipient.personalAddress != null && !string.IsNullOrWhiteSpace(appliedReceipient.personalAddress.To))
                     {
                         foreach (var tovalue in appliedReceipient.personalAddress.To.Split(','))
                         {

@@ -74,8 +74,10 @@ namespace BackEnd.Tests
             APIDetail api = Mailgun();
             string marker = Marker();
             var item = Item(api, "a@test.local|b@test.local", "Leave: {{User_Unsubscribe_Link}} " + marker);
-            item.EmailStrategy = "Separate email TO Multiple IDs";
-            Send(api, "Email", item);
+            var ccOnly = Item(api, "");
+            ccOnly.CC = "c@test.local";
+            item.EmailStrategy = ccOnly.EmailStrategy = "Separate email TO Multiple IDs";
+            Send(api, "Email", ccOnly, item);
 
             var logs = Logs(api);
             Assert.Equal(new[] { "a@test.local", "b@test.local" }, logs.Select(row => (string)row["to"]));
