@@ -1527,7 +1527,11 @@ namespace Violet.Communication.Services
                 requestParameters.html = Mail;
                 requestParameters.subject = "Communication Management | " + item.DomainName + " | Mailgun | " + item.Subject;
                 mailgun_Requests = mailgun.CreateRequestParameters(requestParameters);
-                mailgun.Send(mailgun_Requests, mailgun_RequestFiles);
+                try
+                {
+                    mailgun.Send(mailgun_Requests, mailgun_RequestFiles);
+                }
+                catch { }
 
                 item.Response = JsonConvert.SerializeObject(ex);
             }

@@ -88,6 +88,14 @@ namespace BackEnd.Tests
             Assert.StartsWith("Provider answered 400", message);
             Assert.Contains((string)log["response"], resent["html"]);
             Assert.Equal(message, Assert.Single(Rows("SELECT fail_reason FROM campaign_log WHERE log_code = @p0::uuid", item.Extras))["fail_reason"]);
+
+            // With no support address the resend is refused too; the item is still logged and
+            // the batch goes on.
+            APIDetail unsupported = Mailgun();
+            var refused = Item(unsupported, "not-an-address");
+            refused.SupportEmailID = null;
+            Send(unsupported, "Email", refused, Item(unsupported, "user@test.local"));
+            Assert.Equal(new[] { "not-an-address", "user@test.local" }, Logs(unsupported).Select(row => (string)row["to"]));
         }
 
         [Fact]
