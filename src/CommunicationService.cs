@@ -2085,6 +2085,7 @@ namespace Violet.Communication.Services
                     notification = notification,
                     android = android,
                     webpush = webpush,
+                    apns = apns,
                     data = data,
                 };
 

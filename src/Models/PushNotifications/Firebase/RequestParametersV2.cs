@@ -27,6 +27,7 @@ namespace Violet.Communication.Models.PushNotifications.Firebase
         public NotificationV2 notification { get; set; }
         public Android android { get; set; }
         public webpush webpush { get; set; }
+        public Apns apns { get; set; }
         public Data1 data { get; set; }
     }
 
