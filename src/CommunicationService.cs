@@ -1312,7 +1312,7 @@ namespace Violet.Communication.Services
             {
                 requestParameters.accusage = Accusage.International;
             }
-            else if (item.MessageType.Equals("Promotional", StringComparison.InvariantCultureIgnoreCase))
+            else if (string.Equals(item.MessageType, "Promotional", StringComparison.InvariantCultureIgnoreCase))
             {
                 requestParameters.accusage = Accusage.Promotional;
             }

@@ -66,6 +66,7 @@ namespace BackEnd.Tests
             var items = Enumerable.Range(0, 4).Select(i => Item(api, "9000000001")).ToArray();
             items[0].IsInternationalSMSAllowed = items[1].IsInternationalSMSAllowed = true;
             items[0].MessageType = items[1].MessageType = items[2].MessageType = "promotional";
+            items[3].MessageType = null;
             items[3].Unicode = "1";
             items[3].EntityID = "E1";
             items[3].DLT_Template_ID = "T1";
