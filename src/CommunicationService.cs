@@ -1756,7 +1756,7 @@ namespace Violet.Communication.Services
 
         public void SendFromMuleSoft(QueueItem item, APIDetail aPIDetail, Guid logCode, bool IsCampaign = false, string mode = "")
         {
-            SMS.MuleSoft netCore = new SMS.MuleSoft(new Models.SMS.MuleSoft.APIDetails()
+            SMS.MuleSoft muleSoft = new SMS.MuleSoft(new Models.SMS.MuleSoft.APIDetails()
             {
                 api = aPIDetail.API,
                 username = aPIDetail.APIKey,
@@ -1778,7 +1778,7 @@ namespace Violet.Communication.Services
             requestParameters.subDivisionId = aPIDetail.subDivisionId;
             try
             {
-                item.Response = JsonConvert.SerializeObject(netCore.Send(requestParameters));
+                item.Response = JsonConvert.SerializeObject(muleSoft.Send(requestParameters));
             }
             catch (Exception ex)
             {
@@ -1800,7 +1800,7 @@ namespace Violet.Communication.Services
 
         public void SendFromInterakt(QueueItem item, APIDetail aPIDetail, Guid logCode, bool IsCampaign = false, string mode = "")
         {
-            WhatsApp.Interakt netCore = new WhatsApp.Interakt(new Models.WhatsApp.Interakt.APIDetails()
+            WhatsApp.Interakt interakt = new WhatsApp.Interakt(new Models.WhatsApp.Interakt.APIDetails()
             {
                 api = aPIDetail.API,
                 appID = aPIDetail.APIKey,
@@ -1839,12 +1839,12 @@ namespace Violet.Communication.Services
 
                 usertrackRequestParameters.traits = traits;
                 Models.WhatsApp.Interakt.SendResponse addUserresponse = new Models.WhatsApp.Interakt.SendResponse();
-                addUserresponse = netCore.AddUser(usertrackRequestParameters);
+                addUserresponse = interakt.AddUser(usertrackRequestParameters);
                 // The message is sent only after the user has been added or updated. If that step
                 // fails, its response is logged and no message is sent.
                 if (addUserresponse.result == true)
                 {
-                    addUserresponse = netCore.Send(requestParameters);
+                    addUserresponse = interakt.Send(requestParameters);
                     item.Response = JsonConvert.SerializeObject(addUserresponse);
                 }
                 else
