@@ -1813,7 +1813,7 @@ namespace Violet.Communication.Services
                 item.To = "";
             }
 
-            Models.WhatsApp.Interakt.traits traits = new Models.WhatsApp.Interakt.traits();
+            Models.WhatsApp.Interakt.traits traits;
             try
             {
                 // Numbers of 10 characters or fewer get the "91" prefix. For example, "9876543210"
@@ -1828,7 +1828,6 @@ namespace Violet.Communication.Services
 
                 usertrackRequestParameters.fullPhoneNumber = item.To;
                 usertrackRequestParameters.userId = Convert.ToString(item.Ref_User_ID);
-                usertrackRequestParameters.fullPhoneNumber = item.To;
 
 
                 using (EventProcessing_BL eventProcessing = new EventProcessing_BL(configuration, connectionString))
@@ -1838,8 +1837,7 @@ namespace Violet.Communication.Services
                 traits.Mailbox = item.EntityID;
 
                 usertrackRequestParameters.traits = traits;
-                Models.WhatsApp.Interakt.SendResponse addUserresponse = new Models.WhatsApp.Interakt.SendResponse();
-                addUserresponse = interakt.AddUser(usertrackRequestParameters);
+                Models.WhatsApp.Interakt.SendResponse addUserresponse = interakt.AddUser(usertrackRequestParameters);
                 // The message is sent only after the user has been added or updated. If that step
                 // fails, its response is logged and no message is sent.
                 if (addUserresponse.result == true)
@@ -2015,7 +2013,6 @@ namespace Violet.Communication.Services
                     apiKey = aPIDetail.APIKey,
                     TenantID = aPIDetail.TenantID
                 });
-                Dictionary<string, string> dictionary = new Dictionary<string, string>();
                 string imageUrl = string.Empty;
                 string moduleUrl = string.Empty;
                 if (!string.IsNullOrEmpty(item.Attachment))
@@ -2191,7 +2188,6 @@ namespace Violet.Communication.Services
 
         public void SendFromAzure(QueueItem item, APIDetail aPIDetail, Guid logCode, bool IsCampaign = false)
         {
-            Models.Emails.Azure.APIDetails azure = new Models.Emails.Azure.APIDetails();
             Emails.AzureMail mail = new Emails.AzureMail(new Models.Emails.Azure.APIDetails()
             {
                 api = aPIDetail.API,
@@ -2298,8 +2294,6 @@ namespace Violet.Communication.Services
 
         public void SendMicrosoftTeamsChat(QueueItem item, APIDetail aPIDetail, Guid logCode, bool IsCampaign = false)
         {
-            new Models.ChatMode.MicrosoftTeamsChat.APIDetails();
-            List<Models.Emails.Azure.Request> attachmentFiles = new List<Models.Emails.Azure.Request>();
             ChatMode.MicrosoftTeamsChat microsoftTeamsChat = new ChatMode.MicrosoftTeamsChat(new Models.ChatMode.MicrosoftTeamsChat.APIDetails()
             {
                 api = aPIDetail.API,
