@@ -1765,7 +1765,7 @@ namespace Violet.Communication.Services
             Models.SMS.MuleSoft.RequestParameters requestParameters = new Models.SMS.MuleSoft.RequestParameters();
             // A blank number becomes "0" so that Convert.ToInt64 can parse it. Any value that is
             // not numeric throws here, outside the try.
-            if (string.IsNullOrEmpty(item.To) || string.IsNullOrWhiteSpace(item.To))
+            if (string.IsNullOrWhiteSpace(item.To))
             {
                 item.To = "0";
             }
@@ -1808,7 +1808,7 @@ namespace Violet.Communication.Services
             });
             Models.WhatsApp.Interakt.RequestParameters requestParameters = new Models.WhatsApp.Interakt.RequestParameters();
             Models.WhatsApp.Interakt.UsertrackRequestParameters usertrackRequestParameters = new Models.WhatsApp.Interakt.UsertrackRequestParameters();
-            if (string.IsNullOrEmpty(item.To) || string.IsNullOrWhiteSpace(item.To))
+            if (string.IsNullOrWhiteSpace(item.To))
             {
                 item.To = "";
             }
@@ -1840,7 +1840,7 @@ namespace Violet.Communication.Services
                 Models.WhatsApp.Interakt.SendResponse addUserresponse = interakt.AddUser(usertrackRequestParameters);
                 // The message is sent only after the user has been added or updated. If that step
                 // fails, its response is logged and no message is sent.
-                if (addUserresponse.result == true)
+                if (addUserresponse.result)
                 {
                     addUserresponse = interakt.Send(requestParameters);
                     item.Response = JsonConvert.SerializeObject(addUserresponse);
@@ -2388,7 +2388,7 @@ namespace Violet.Communication.Services
                         // The body must be JSON that deserializes to TemplateData. Otherwise this
                         // throws before the try, and nothing is logged.
                         client_number = item.From.ToString(),
-                        receiver_number = item.To.ToString(),
+                        receiver_number = item.To,
                         template_data = JsonConvert.DeserializeObject<Violet.Communication.Models.WhatsApp.Chat360.TemplateData>(item.Body)
                     }
                 }
