@@ -503,7 +503,7 @@ namespace Violet.Communication.Services
                         {
                             // Device tokens are stored with "$VIOLET$" in place of ":", and the
                             // colon is restored before sending.
-                            item.To = deviceID.Replace("$VIOLET$", ":"); ;
+                            item.To = deviceID.Replace("$VIOLET$", ":");
                             SendFromFirebase(item, aPIDetail, logCode);
                         }
                     }
@@ -1027,7 +1027,7 @@ namespace Violet.Communication.Services
                             }
                             foreach (string deviceID in item.To.Split(','))
                             {
-                                item.To = deviceID.Replace("$VIOLET$", ":"); ;
+                                item.To = deviceID.Replace("$VIOLET$", ":");
                                 SendFromFirebase(item, aPIDetail, logCode, true);
                             }
                         }
@@ -2199,7 +2199,7 @@ namespace Violet.Communication.Services
             requestParameters.From = item.From;
             requestParameters.ToRecipient = item.To;
             requestParameters.CcRecipients = item.CC;
-           requestParameters.BccRecipients = item.BCC;
+            requestParameters.BccRecipients = item.BCC;
             requestParameters.Body = item.Body;
             requestParameters.Subject = item.Subject;
             List<Models.Emails.Azure.Request> attachmentFiles = new List<Models.Emails.Azure.Request>();
